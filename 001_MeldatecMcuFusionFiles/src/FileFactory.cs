@@ -105,8 +105,7 @@ namespace Meldatec.McuFusion.Files {
         }
 
         /// <summary>
-        /// The writer owns the opened stream. OpenWrite does not truncate, so a shorter image
-        /// leaves old bytes at the end of an existing file.
+        /// The writer owns the opened stream.
         /// </summary>
         public static IFileWriter CreateWriter(FileInfo file, byte defaultValue) {
             Assert.NotNull(file, "file");
@@ -116,7 +115,7 @@ namespace Meldatec.McuFusion.Files {
                 throw new InvalidOperationException("Unknown file type.");
             }
 
-            var stream = file.OpenWrite();
+            var stream = file.Open(FileMode.Create, FileAccess.Write);
             Type type = writers[info];
             var writer = (IFileWriter) Activator.CreateInstance(type, stream);
             writer.DefaultValue = defaultValue;

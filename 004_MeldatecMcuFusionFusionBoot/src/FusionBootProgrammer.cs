@@ -78,9 +78,8 @@ namespace Meldatec.McuFusion.FusionBoot
 			byte length = adapter.ReadByte();
 			byte[] data = new byte[length];
 
-			// The checksum result is ignored here; a corrupted payload surfaces only through the
-			// later version or model check.
-			adapter.ReadWithControlSum(data);
+			if (!adapter.ReadWithControlSum(data))
+				throw new InvalidOperationException("Control sum error.");
 
 
 			var fusionInfo = FusionBootInfo.Create(data);
@@ -105,7 +104,8 @@ namespace Meldatec.McuFusion.FusionBoot
 			byte length = adapter.ReadByte();
 			byte[] data = new byte[length];
 
-			adapter.ReadWithControlSum(data);
+			if (!adapter.ReadWithControlSum(data))
+				throw new InvalidOperationException("Control sum error.");
 
 
 			// Fails on a wrong model and also on a wrong length, since SequenceEqual compares
@@ -261,9 +261,9 @@ namespace Meldatec.McuFusion.FusionBoot
 				if (result != Result.OK)
 					throw new InvalidOperationException();
 
-				// The page checksum result is not checked; the bytes go to the stream as received.
 				byte[] readBuffer = new byte[arg.Memory.PageSize];
-				adapter.ReadWithControlSum(readBuffer);
+				if (!adapter.ReadWithControlSum(readBuffer))
+					throw new InvalidOperationException("Control sum error.");
 				arg.Stream.Write(readBuffer, 0, readBuffer.Length);
 
 				worker.ReportProgress((ind * 100) / arg.Memory.PageCount);

@@ -38,6 +38,13 @@ namespace Meldatec.McuFusion.Atmel.AVR {
         public override IList<MemoryClassInfo> Memory {
             get { return this.memory; }
         }
+
+        /// <summary>
+        /// The three signature bytes the device answers to the read signature instruction.
+        /// </summary>
+        public IList<byte> ModelCode {
+            get { return this.modelCode; }
+        }
     }
 
     /// <summary>

@@ -65,8 +65,7 @@ namespace Meldatec.McuFusion.Atmel.AVR {
                 }
             }
 
-            // Reads the three signature bytes, but nothing is compared against the device's model
-            // code.
+            // Reads the three signature bytes and compares them with the device's model code.
             this.VerifySignature();
         }
 
@@ -123,6 +122,9 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             var s0 = response[3];
             var s1 = response[7];
             var s2 = response[11];
+            if (!new[] { s0, s1, s2 }.SequenceEqual(this.Device.ModelCode)) {
+                throw new InvalidOperationException("Invalid device.");
+            }
         }
 
         private byte ReadMemoryByte(uint address, Func<uint, IList<byte>> getReadInstruction) {
