@@ -1,14 +1,32 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Meldatec.McuFusion.Cli;
 using Xunit;
 
 namespace Meldatec.McuFusion.Tests
 {
+    /// <summary>
+    /// Runs the start as a process in the test's output folder, where the plug-ins sit beside it.
+    /// </summary>
     public class CliTests
     {
         private const string Avr = "AVR Bitbang SPI Programmer";
+
+        private static int Start(string[] args, out string error)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardError = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Meldatec.McuFusion.Cli.dll"));
+            foreach (var arg in args)
+                start.ArgumentList.Add(arg);
+            using (var process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEndAsync();
+                error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
 
         [Fact]
         public void HexWrittenToTheSimulatedAvrReadsBackToAnEqualBin()
@@ -22,9 +40,11 @@ namespace Meldatec.McuFusion.Tests
                 TestFiles.Record(1, 0)
             });
 
-            int code = Program.Main(new[] { Avr, "Simulated AVR", "ATtiny2313", "Model=ATtiny2313", "Delay=0", "ReliableReading=5 attempts",
-                "write", "Program Memory", hex, "read", "Program Memory", bin });
+            string error;
+            int code = Start(new[] { Avr, "Simulated AVR", "ATtiny2313", "Model=ATtiny2313", "Delay=0", "ReliableReading=5 attempts",
+                "write", "Program Memory", hex, "read", "Program Memory", bin }, out error);
 
+            Assert.Equal("", error);
             Assert.Equal(0, code);
             Assert.Equal(image.Concat(Enumerable.Repeat((byte) 0xFF, 2000)), File.ReadAllBytes(bin));
         }
@@ -36,20 +56,13 @@ namespace Meldatec.McuFusion.Tests
         [InlineData(new[] { Avr, "Simulated AVR", "ATmega8", "Speed=1" }, "Settings: Model, InvertSck, InvertMiso, InvertMosi, InvertReset, Delay, ReliableReading, PagedEepromProgramming")]
         [InlineData(new[] { Avr, "Simulated AVR", "ATmega8", "read", "EEPROM", "x.hex" }, "Writable types: .bin (Flat Binary File)")]
         [InlineData(new[] { Avr, "Simulated AVR", "ATmega8", "write", "EEPROM", "x.srec" }, ".eep (EEPROM Hex Files)")]
-        public void HarmlessMistakesGiveAMessageAndExitCodeOne(string[] args, string message)
+        [InlineData(new[] { Avr, "Simulated AVR", "ATmega328P", "Delay=0" }, "Invalid device.")]
+        [InlineData(new[] { Avr, "Simulated AVR", "ATmega8", "Delay=0", "erase", "EEPROM" }, "Specified method is not supported.")]
+        public void MistakesAndFailuresGiveAMessageAndExitCodeOne(string[] args, string message)
         {
-            var error = new StringWriter();
-            var standardError = Console.Error;
-            Console.SetError(error);
-            try
-            {
-                Assert.Equal(1, Program.Main(args));
-            }
-            finally
-            {
-                Console.SetError(standardError);
-            }
-            Assert.Contains(message, error.ToString());
+            string error;
+            Assert.Equal(1, Start(args, out error));
+            Assert.Contains(message, error);
         }
     }
 }
