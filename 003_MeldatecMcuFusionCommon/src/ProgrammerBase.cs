@@ -20,9 +20,6 @@ namespace Meldatec.McuFusion.Common
 
         protected ProgrammerBase(TMcu device, TInfo info, TAdapter adapter)
         {
-            Assert.NotNull(device, "device");
-            Assert.NotNull(adapter, "adapter");
-
             Device = device;
             Info = info;
             Adapter = adapter;

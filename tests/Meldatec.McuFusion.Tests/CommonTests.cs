@@ -4,14 +4,12 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 using Meldatec.McuFusion.Atmel.AVR;
-using Meldatec.McuFusion.Common;
 using Meldatec.McuFusion.Common.ComponentModel;
 using Meldatec.McuFusion.Common.Utils;
 using Meldatec.McuFusion.Common.Xml;
 using Meldatec.McuFusion.FusionBoot;
 using Meldatec.McuFusion.Spi;
 using Xunit;
-using Assert = Xunit.Assert;
 
 namespace Meldatec.McuFusion.Tests
 {
