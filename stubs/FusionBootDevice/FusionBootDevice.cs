@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
-using Meldatec.McuFusion.Common;
 using Meldatec.McuFusion.FusionBoot;
 using Meldatec.McuFusion.FusionBoot.Atmel.AVR;
 using Microsoft.Win32.SafeHandles;
