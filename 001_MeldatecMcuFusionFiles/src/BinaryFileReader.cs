@@ -33,10 +33,10 @@ namespace Meldatec.McuFusion.Files {
         }
 
         public IList<byte> ReadAll() {
-            // The array is sized from the stream length, so the stream must be seekable; a single
-            // Read call is relied on to fill it.
+            // The array is sized from the stream length, so the stream must be seekable; reading
+            // goes on until it is full or the stream ends.
             byte[] data = new byte[stream.Length];
-            stream.Read(data, 0, data.Length);
+            stream.ReadAtLeast(data, data.Length, false);
             return data;
         }
     }

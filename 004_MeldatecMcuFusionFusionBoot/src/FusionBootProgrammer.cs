@@ -294,9 +294,9 @@ namespace Meldatec.McuFusion.FusionBoot
 				List<byte> writeBuffer = new List<byte> { (byte)ind, (byte)(ind >> 8) };
 				byte[] dataBuffer = new byte[arg.Memory.PageSize];
 
-				// A single Read may return fewer bytes than asked; the rest of the page, including
-				// the remainder of a short last page, is filled with EmptyValue.
-				int readCount = arg.Stream.Read(dataBuffer, 0, dataBuffer.Length);
+				// Reads until the page is full or the stream ends; the remainder of a short last page
+				// is filled with EmptyValue.
+				int readCount = arg.Stream.ReadAtLeast(dataBuffer, dataBuffer.Length, false);
 				if (readCount < dataBuffer.Length)
 					for (int i = readCount; i < dataBuffer.Length; i++)
 						dataBuffer[i] = arg.Memory.EmptyValue;

@@ -65,7 +65,7 @@ namespace Meldatec.McuFusion.Tests
                 var memory = programmer.Device.GetMemory("Program Memory");
                 var image = TestFiles.Random(1000, 4);
                 int progress;
-                var written = TestFiles.Run(programmer, () => programmer.WriteMemoryAsync(new MemoryStream(image), memory), out progress);
+                var written = TestFiles.Run(programmer, () => programmer.WriteMemoryAsync(new TrickleStream(image), memory), out progress);
                 Assert.Null(written.Error);
                 Assert.True(progress > 0);
 

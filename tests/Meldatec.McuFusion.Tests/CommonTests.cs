@@ -21,6 +21,7 @@ namespace Meldatec.McuFusion.Tests
             var converter = TypeDescriptor.GetProperties(typeof(AvrSpiProgrammer))["ReliableReading"].Converter;
             Assert.IsType<EnumTypeConverter>(converter);
             Assert.Equal("5 attempts", converter.ConvertToString(AvrSpiProgrammer.ReliableReadingMode.FiveAttempts));
+            Assert.Equal("7", converter.ConvertToString((AvrSpiProgrammer.ReliableReadingMode) 7));
             Assert.Equal(AvrSpiProgrammer.ReliableReadingMode.FiveAttempts, converter.ConvertFromString("5 attempts"));
             Assert.Equal(AvrSpiProgrammer.ReliableReadingMode.ThreeSame, converter.ConvertFromString("ThreeSame"));
             Assert.Throws<ArgumentException>(() => converter.ConvertFromString("5 Attempts"));

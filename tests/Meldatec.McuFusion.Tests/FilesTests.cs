@@ -38,6 +38,8 @@ namespace Meldatec.McuFusion.Tests
 
             using (var reader = FileFactory.CreateReader(new FileInfo(path), 0xFF))
                 Assert.Equal(bytes, reader.ReadAll());
+            using (var reader = new BinaryFileReader(new TrickleStream(bytes)))
+                Assert.Equal(bytes, reader.ReadAll());
         }
 
         [Fact]

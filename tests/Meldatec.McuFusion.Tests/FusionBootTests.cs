@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.Serialization;
 using System.Threading;
 using Meldatec.McuFusion.Common;
@@ -22,6 +23,22 @@ namespace Meldatec.McuFusion.Tests
         static FusionBootTests()
         {
             AssemblyLoader.LoadAll(AppContext.BaseDirectory);
+            AssemblyLoader.LoadAll(BrokenPlugInFolder());
+        }
+
+        /// <summary>
+        /// A folder with a plug-in whose class derives from one in an assembly that is not there.
+        /// </summary>
+        private static string BrokenPlugInFolder()
+        {
+            var missing = new PersistedAssemblyBuilder(new AssemblyName("Missing"), typeof(object).Assembly);
+            var baseType = missing.DefineDynamicModule("Missing").DefineType("Base", TypeAttributes.Public);
+            baseType.CreateType();
+            var broken = new PersistedAssemblyBuilder(new AssemblyName("Broken"), typeof(object).Assembly);
+            broken.DefineDynamicModule("Broken").DefineType("PlugIn", TypeAttributes.Public, baseType).CreateType();
+            string path = TestFiles.Path("Broken.dll");
+            broken.Save(path);
+            return Path.GetDirectoryName(path);
         }
 
         private static FusionBootMcuInfo Mcu(string model)
@@ -39,8 +56,9 @@ namespace Meldatec.McuFusion.Tests
         }
 
         [Fact]
-        public void DeviceListIsFoundThroughTheLoadedAssemblies()
+        public void DeviceListAndPlugInsAreFoundBesideABrokenPlugIn()
         {
+            Assert.Equal(2, AssemblyLoader.GetObjects<ProgrammerInfo>().Count);
             var devices = info.SupportedMicrocontrollers.Cast<FusionBootMcuInfo>().ToList();
 
             Assert.Equal(new[] { "ATmega328P", "ATmega8" }, devices.Select(d => d.Model));
@@ -65,7 +83,7 @@ namespace Meldatec.McuFusion.Tests
                 var flash = Mcu("ATmega8").GetMemory("Flash");
                 var image = TestFiles.Random(1000, 9);
                 int progress;
-                var written = TestFiles.Run(programmer, () => programmer.WriteMemoryAsync(new MemoryStream(image), flash), out progress);
+                var written = TestFiles.Run(programmer, () => programmer.WriteMemoryAsync(new TrickleStream(image), flash), out progress);
                 Assert.Null(written.Error);
                 Assert.True(progress > 0);
                 Assert.Equal(image.Concat(Enumerable.Repeat((byte) 0xFF, 7192)), TestFiles.Read(programmer, flash));

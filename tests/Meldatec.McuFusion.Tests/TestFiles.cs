@@ -75,9 +75,27 @@ namespace Meldatec.McuFusion.Tests
         public static void Write(IProgrammer programmer, MemoryClassInfo memory, byte[] data)
         {
             int progress;
-            var completed = Run(programmer, () => programmer.WriteMemoryAsync(new MemoryStream(data), memory), out progress);
+            var completed = Run(programmer, () => programmer.WriteMemoryAsync(new TrickleStream(data), memory), out progress);
             if (completed.Error != null)
                 throw completed.Error;
+        }
+    }
+
+    /// <summary>
+    /// Hands out at most four bytes a Read, as a pipe or network stream may.
+    /// </summary>
+    internal class TrickleStream : MemoryStream
+    {
+        public TrickleStream(byte[] data) : base(data) { }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return base.Read(buffer, offset, Math.Min(count, 4));
+        }
+
+        public override int Read(Span<byte> buffer)
+        {
+            return base.Read(buffer.Slice(0, Math.Min(buffer.Length, 4)));
         }
     }
 }

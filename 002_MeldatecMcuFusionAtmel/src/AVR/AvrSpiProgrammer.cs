@@ -192,7 +192,7 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             // The buffer always spans the whole memory. A shorter stream is padded with the empty
             // value, so every page is loaded and written in full.
             var bytes = new byte[memory.MemorySize];
-            int bytesRead = arg.Stream.Read(bytes, 0, bytes.Length);
+            int bytesRead = arg.Stream.ReadAtLeast(bytes, bytes.Length, false);
             if (bytesRead < bytes.Length) {
                 for (int i = bytesRead; i < bytes.Length; i++) {
                     bytes[i] = arg.Memory.EmptyValue;
@@ -238,7 +238,7 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             // The buffer is sized from the stream length, not the memory size, so only the
             // supplied bytes are written, each followed by the write delay.
             var bytes = new byte[arg.Stream.Length];
-            arg.Stream.Read(bytes, 0, bytes.Length);
+            arg.Stream.ReadAtLeast(bytes, bytes.Length, false);
             using (var scope = PriorityScope.Realtime) {
                 for (uint i = 0; i < bytes.Length; ++i) {
                     if (context.CancellationPending) {

@@ -25,7 +25,12 @@ namespace Meldatec.McuFusion.Common.ComponentModel
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destType)
         {
-            FieldInfo fi = enumType.GetField(Enum.GetName(enumType, value));
+            // A value that names no single member, such as combined flags or an undefined number,
+            // is shown as the enum formats it.
+            string name = Enum.GetName(enumType, value);
+            if (name == null)
+                return value.ToString();
+            FieldInfo fi = enumType.GetField(name);
             DescriptionAttribute dna = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
             // A member without a Description attribute is shown by its name.

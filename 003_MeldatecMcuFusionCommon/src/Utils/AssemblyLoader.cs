@@ -64,7 +64,7 @@ namespace Meldatec.McuFusion.Common.Utils
             List<T> list = new List<T>();
             foreach (Assembly asm in GetAssemblies())
             {
-                foreach (Type t in asm.GetTypes())
+                foreach (Type t in GetLoadableTypes(asm))
                 {
                     if (!t.IsAbstract &&
                         !t.IsGenericTypeDefinition &&
@@ -95,7 +95,7 @@ namespace Meldatec.McuFusion.Common.Utils
             List<Type> list = new List<Type>();
             foreach (Assembly asm in GetAssemblies())
             {
-                foreach (Type t in asm.GetTypes())
+                foreach (Type t in GetLoadableTypes(asm))
                 {
                     if (!t.IsAbstract &&
                         !t.IsGenericTypeDefinition &&
@@ -113,6 +113,22 @@ namespace Meldatec.McuFusion.Common.Utils
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// Gets the types of an assembly that could be loaded; a type whose dependency cannot be
+        /// found is left out instead of failing the whole search.
+        /// </summary>
+        private static Type[] GetLoadableTypes(Assembly asm)
+        {
+            try
+            {
+                return asm.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return Array.FindAll(e.Types, t => t != null);
+            }
         }
 
         /// <summary>
