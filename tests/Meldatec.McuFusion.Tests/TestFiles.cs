@@ -92,10 +92,5 @@ namespace Meldatec.McuFusion.Tests
         {
             return base.Read(buffer, offset, Math.Min(count, 4));
         }
-
-        public override int Read(Span<byte> buffer)
-        {
-            return base.Read(buffer.Slice(0, Math.Min(buffer.Length, 4)));
-        }
     }
 }
