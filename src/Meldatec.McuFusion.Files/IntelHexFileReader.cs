@@ -140,15 +140,15 @@ namespace Meldatec.McuFusion.Files {
             }
 
             ushort segment = ushort.Parse(line.Substring(7 + 2, 4), NumberStyles.HexNumber);
-            // 0x02 is the record type, which unlike data records does add to the checksum.
-            byte checksum = (byte) (0x02 + length + (byte) segment + (byte) (segment >> 8));
+            // The record type, unlike that of data records, does add to the checksum.
+            byte checksum = (byte) (segRecord + length + (byte) segment + (byte) (segment >> 8));
             checksum += byte.Parse(line.Substring(line.Length - 2, 2), NumberStyles.HexNumber);
             if (checksum != 0) {
                 throw new FileFormatException();
             }
 
             // The segment is shifted left four bits, e.g. segment 1000 hex gives base 10000 hex.
-            offset = (ushort) segment << 4;
+            offset = segment << 4;
         }
 
         private IEnumerable<byte> GetDefaults(int count) {
