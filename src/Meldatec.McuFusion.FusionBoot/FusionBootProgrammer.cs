@@ -152,7 +152,7 @@ namespace Meldatec.McuFusion.FusionBoot
 
 		public void ReadMemoryAsync(Stream output, MemoryClassInfo memory)
 		{
-			worker.DoWork += DoReadProgramMemory;
+			worker.DoWork += DoReadMemory;
 			worker.RunWorkerCompleted += worker_RunWorkerCompleted;
 
 			worker.RunWorkerAsync(new AsyncArgument(output, memory));
@@ -160,7 +160,7 @@ namespace Meldatec.McuFusion.FusionBoot
 
 		public void WriteMemoryAsync(Stream input, MemoryClassInfo memory)
 		{
-			worker.DoWork += DoWriteProgramMemory;
+			worker.DoWork += DoWriteMemory;
 			worker.RunWorkerCompleted += worker_RunWorkerCompleted;
 
 			worker.RunWorkerAsync(new AsyncArgument(input, memory));
@@ -207,7 +207,7 @@ namespace Meldatec.McuFusion.FusionBoot
 
 
 				// Page index goes little endian, e.g. page 258 becomes 0x02, 0x01.
-				byte[] data = new byte[2] { (byte)ind, (byte)((int)ind >> 8) };
+				byte[] data = new byte[2] { (byte)ind, (byte)(ind >> 8) };
 				adapter.WriteWithControlSum(data, memoryCommand);
 				result = (Result)adapter.ReadByte();
 				switch (result)
@@ -234,7 +234,7 @@ namespace Meldatec.McuFusion.FusionBoot
 			}
 		}
 
-		private void DoReadProgramMemory(object sender, DoWorkEventArgs e)
+		private void DoReadMemory(object sender, DoWorkEventArgs e)
 		{
 			AsyncArgument arg = (AsyncArgument)e.Argument;
 
@@ -270,7 +270,7 @@ namespace Meldatec.McuFusion.FusionBoot
 			}
 		}
 
-		private void DoWriteProgramMemory(object sender, DoWorkEventArgs e)
+		private void DoWriteMemory(object sender, DoWorkEventArgs e)
 		{
 			AsyncArgument arg = (AsyncArgument)e.Argument;
 
@@ -333,8 +333,8 @@ namespace Meldatec.McuFusion.FusionBoot
 			// Removing all three handlers is harmless for the ones not attached and leaves the
 			// worker ready for the next operation.
 			worker.DoWork -= DoEraseMemory;
-			worker.DoWork -= DoReadProgramMemory;
-			worker.DoWork -= DoWriteProgramMemory;
+			worker.DoWork -= DoReadMemory;
+			worker.DoWork -= DoWriteMemory;
 			worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
 
 			OnAsyncCompleted(e);
