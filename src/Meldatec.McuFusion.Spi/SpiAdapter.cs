@@ -39,8 +39,8 @@ namespace Meldatec.McuFusion.Spi {
             // Bytes are reversed before packing because BitArray numbers bits LSB first. For input
             // {0xA0, 0x05}, the packed order is {0x05, 0xA0}, so index 15 is bit 7 of 0xA0.
             // Walking downward therefore sends the first byte MSB first.
-            var array = PrepareInputArray(input);
-            var osarray = new Stack<bool>(array.Length);
+            var inputBits = PrepareInputArray(input);
+            var outputBits = new Stack<bool>(inputBits.Length);
             spi.Sck = false;
             var oldMode = GCSettings.LatencyMode;
             // This marks the finally as a constrained region, so the previous GC latency mode is
@@ -50,14 +50,14 @@ namespace Meldatec.McuFusion.Spi {
                 // Low latency mode limits full collections, which would otherwise stretch
                 // individual bit periods.
                 GCSettings.LatencyMode = GCLatencyMode.LowLatency;
-                for (var i = array.Length - 1; i >= 0; i--) {
+                for (var i = inputBits.Length - 1; i >= 0; i--) {
                     WaitHelper.Wait(microseconds);
                     // MISO is sampled before the next MOSI bit is set and clocked, capturing the
                     // level present after the previous pulse.
                     var miso = spi.Miso;
-                    spi.Mosi = array[i];
+                    spi.Mosi = inputBits[i];
                     ToggleSCK();
-                    osarray.Push(miso);
+                    outputBits.Push(miso);
                 }
             } finally {
                 GCSettings.LatencyMode = oldMode;
@@ -65,7 +65,7 @@ namespace Meldatec.McuFusion.Spi {
             // Stack.ToArray returns the last sampled bit first, giving the same reversed layout as
             // the input. Array.Reverse then restores the original byte order, so output byte k
             // pairs with input byte k.
-            return PrepareOutputArray(new BitArray(osarray.ToArray()));
+            return PrepareOutputArray(new BitArray(outputBits.ToArray()));
         }
 
         /// <summary>
