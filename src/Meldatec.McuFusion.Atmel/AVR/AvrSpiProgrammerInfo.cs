@@ -43,10 +43,10 @@ namespace Meldatec.McuFusion.Atmel.AVR {
         /// the asserts before a programmer is created.
         /// </summary>
         public override IProgrammer CreateProgrammer(DeviceInfo mcu, IHardwareAdapter adapter) {
-            Meldatec.McuFusion.Common.Assert.NotNull(mcu, "mcu");
-            Meldatec.McuFusion.Common.Assert.NotNull(adapter, "adapter");
-            Meldatec.McuFusion.Common.Assert.OfType<AvrMcuInfo>(mcu, "mcu");
-            Meldatec.McuFusion.Common.Assert.OfType<ISpiAdapter>(adapter, "adapter");
+            Assert.NotNull(mcu, "mcu");
+            Assert.NotNull(adapter, "adapter");
+            Assert.OfType<AvrMcuInfo>(mcu, "mcu");
+            Assert.OfType<ISpiAdapter>(adapter, "adapter");
             return new AvrSpiProgrammer((AvrMcuInfo)mcu, this, (ISpiAdapter)adapter);
         }
 
