@@ -17,8 +17,7 @@ namespace Meldatec.McuFusion.Common.Utils
             {
                 // Multiplying first keeps precision: 4,500 ticks at 3,000,000 per second give
                 // 1,500 µs. Strict > waits longer than requested.
-                bool result = (1000000L*stopwatch.ElapsedTicks/Stopwatch.Frequency) > microseconds;
-                if (result)
+                if ((1000000L*stopwatch.ElapsedTicks/Stopwatch.Frequency) > microseconds)
                     break;
             }
             stopwatch.Stop();
