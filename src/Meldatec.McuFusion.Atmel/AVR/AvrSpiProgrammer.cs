@@ -103,10 +103,10 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             // Program memory is always written page-wise when its page size exceeds 1; EEPROM is
             // written page-wise only when paged EEPROM programming is enabled.
             if (memory.SerialOptions.PageSize > 1 && (memory.Name != "EEPROM" || this.pagedEepromProgramming)) {
-                this.WritePagedMemoryAsync(arg, context);
+                this.WritePagedMemory(arg, context);
             }
             else {
-                this.WriteNonPagedMemoryAsync(arg, context);
+                this.WriteNonPagedMemory(arg, context);
             }
         }
 
@@ -171,7 +171,7 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             }
         }
 
-        private void WritePagedMemoryAsync(MemoryArgument arg, AsyncContext context) {
+        private void WritePagedMemory(MemoryArgument arg, AsyncContext context) {
             Func<uint, byte, IList<byte>> getLoadInstruction;
             Func<uint, IList<byte>> getWriteInstruction;
             AvrMemoryClassInfo memory = (AvrMemoryClassInfo)arg.Memory;
@@ -224,12 +224,12 @@ namespace Meldatec.McuFusion.Atmel.AVR {
             }
         }
 
-        private void WriteNonPagedMemoryAsync(MemoryArgument arg, AsyncContext context) {
-            Func<uint, byte, IList<byte>> getLoadInstruction;
+        private void WriteNonPagedMemory(MemoryArgument arg, AsyncContext context) {
+            Func<uint, byte, IList<byte>> getWriteInstruction;
             var memory = (AvrMemoryClassInfo)arg.Memory;
             switch (memory.Name) {
                 case "EEPROM":
-                    getLoadInstruction = this.GetWriteEepromByteInstruction;
+                    getWriteInstruction = this.GetWriteEepromByteInstruction;
                     break;
                 default:
                     throw new InvalidOperationException();
@@ -246,7 +246,7 @@ namespace Meldatec.McuFusion.Atmel.AVR {
                         break;
                     }
 
-                    this.Adapter.PerformIO(getLoadInstruction(i, bytes[i]));
+                    this.Adapter.PerformIO(getWriteInstruction(i, bytes[i]));
                     context.ReportProgress((int)((i * 100) / memory.MemorySize));
                     WaitHelper.Wait(memory.SerialOptions.WriteDelay);
                 }
