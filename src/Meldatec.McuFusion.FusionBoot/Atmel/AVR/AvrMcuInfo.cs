@@ -38,9 +38,9 @@ namespace Meldatec.McuFusion.FusionBoot.Atmel.AVR
 			if (devices == null)
 			{
 				var reader = new JsonDeviceInfoListReader<AvrMcuInfo>();
-				var exePath = Path.GetDirectoryName(
+				var assemblyDir = Path.GetDirectoryName(
 					Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-				var dbPath = Path.Combine(exePath, "FusionBoot.Atmel.AVR.json");
+				var dbPath = Path.Combine(assemblyDir, "FusionBoot.Atmel.AVR.json");
 				var deviceList = reader.ReadList(dbPath);
 				devices = deviceList.OrderBy(d => d.Model).Cast<FusionBootMcuInfo>().ToList();
 			}
